@@ -10,7 +10,7 @@ using KFdRpcurBD.ServiceReference;
 
 namespace AppServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, IncludeExceptionDetailInFaults = true)]
     public class AppServer : IKFdRpcurWCF
     {
         public int Logins;
