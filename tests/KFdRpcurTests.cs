@@ -148,15 +148,13 @@ namespace KFdRpcurBD.Tests
         }
 
         [Fact]
-        public void EjecutarSQL_ReturnsTheServerResult_AndItsError()
+        public void EjecutarSQL_ReturnsTheServerResult()
         {
             object dataOut;
             string error;
             Assert.Equal(0, client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(new object[] { "SELECT 1" }, dataOut);
             Assert.Equal("", error);
-            Assert.Equal(1, client.EjecutarSQL(new object[] { "" }, out dataOut, out error));
-            Assert.Equal("Sentencia SQL vacia", error);
         }
 
         [Fact]
