@@ -28,10 +28,10 @@ class Program
             int sql = client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error);
             Console.WriteLine("EjecutarSQL: " + sql + " " + ((object[])dataOut)[0]);
 
-            int errorCount;
+            int errorCount, recsOut;
             object ownerData = "", parameters = DBNull.Value;
             appServer.AS_ApplyUpdates("Clientes", Encoding.UTF8.GetBytes("packet"), 0, out errorCount, ref ownerData);
-            object packet = appServer.AS_GetRecords("Clientes", -1, out int recsOut, 0, null, ref parameters, ref ownerData);
+            object packet = appServer.AS_GetRecords("Clientes", -1, out recsOut, 0, null, ref parameters, ref ownerData);
             Console.WriteLine("AS_GetRecords: " + recsOut + " " + Encoding.UTF8.GetString((byte[])packet));
 
             client.ActualizarSalidas("EXAMPLE");
