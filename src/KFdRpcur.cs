@@ -25,9 +25,10 @@ namespace KFdRpcurBD
     /// <summary>
     /// The class uses AutoDual so that COM clients can late-bind to it by the ProgId below, and it
     /// also implements Midas.IAppServer for dataset clients. The AS_ methods that reconnect differ:
-    /// AS_ApplyUpdates, AS_GetRecords and EjecutarSQL retry on both communication errors and
-    /// timeouts, while AS_DataRequest, AS_GetProviderNames, AS_GetParams and AS_RowRequest retry
-    /// only on communication errors.
+    /// AS_GetRecords retries on both communication errors and timeouts; AS_ApplyUpdates and
+    /// EjecutarSQL retry on communication errors, and on a timeout reconnect without resending,
+    /// as the server may already have applied the call; AS_DataRequest, AS_GetProviderNames,
+    /// AS_GetParams and AS_RowRequest retry only on communication errors.
     /// </summary>
     [ComVisible(true)]
     [ClassInterface(ClassInterfaceType.AutoDual)]
@@ -72,8 +73,10 @@ namespace KFdRpcurBD
         {
             g_valueA =valueA;
             g_valueB =valueB;
-            // The channel is replaced without closing the previous one. Dispose only ever acts on
-            // the current channel.
+            // The previous channel is aborted before it is replaced, so a reconnect does not leak
+            // it. Dispose only ever acts on the current channel.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKFdRpcurWCF>(valueA, valueB).Channel;
         }
 
@@ -109,13 +112,10 @@ namespace KFdRpcurBD
                     return System.DBNull.Value;
                 return xAS_ApplyUpdateE;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                object xAS_ApplyUpdateF = (object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (xAS_ApplyUpdateF == null)
-                    return System.DBNull.Value;
-                return xAS_ApplyUpdateF;
+                throw (new COMException(e.GetType().FullName + Message));
             }
             catch (Exception e)
             {
@@ -339,17 +339,17 @@ namespace KFdRpcurBD
             catch (CommunicationException e)
             {
                 // Communication and timeout failures are reported through the return value and
-                // p_txtError rather than thrown. InicializaServer reads a return of 1 as failure,
-                // so these cases return 0 and pass that check.
+                // p_txtError rather than thrown. They return 1, which InicializaServer reads as a
+                // failed login.
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -546,7 +546,7 @@ namespace KFdRpcurBD
             }
             catch (CommunicationException)
             {
-                // Each retry branch repeats the cast and the call inside the catch, because the
+                // The retry branch repeats the cast and the call inside the catch, because the
                 // variables in the try block are out of scope here.
                 InicializaServer();
                 object[] xDataIN = (object[])pDataIN;
@@ -555,14 +555,10 @@ namespace KFdRpcurBD
                 pDataOUT = pDataOut;
                 return ie;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                object[] xDataIN = (object[])pDataIN;
-                object[] pDataOut;
-                int it = com.EjecutarSQL(xDataIN, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
-                return it;
+                throw (new COMException(e.GetType().FullName + "  " + Message));
             }
             catch (Exception e)
             {

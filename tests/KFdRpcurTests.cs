@@ -209,10 +209,25 @@ namespace KFdRpcurBD.Tests
             DropSession();
             Assert.Equal(packet, GetRecords("Clientes", DBNull.Value));
             Assert.Equal(2, server.Logins);
+        }
+
+        // The server may have applied a call that timed out, so it is not sent again: the session
+        // is renewed and the caller told, and the next call goes through.
+        [Fact]
+        public void TimedOutWrite_ReconnectsWithoutResending()
+        {
+            object dataOut;
+            string error;
+            Login("ADMIN", out dataOut, out error);
             DropSession();
+            var e = Assert.Throws<COMException>(() => Store("Clientes", "delta"));
+            Assert.Equal("System.TimeoutException" + Inactivity, e.Message);
+            DropSession();
+            e = Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "UPDATE T SET N = N + 1" }, out dataOut, out error));
+            Assert.Equal("System.TimeoutException  " + Inactivity, e.Message);
+            Assert.Equal(3, server.Logins);
             Assert.Equal(0, client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(new object[] { "SELECT 1" }, dataOut);
-            Assert.Equal(3, server.Logins);
         }
 
         [Fact]
@@ -245,7 +260,7 @@ namespace KFdRpcurBD.Tests
             Assert.Equal("System.TimeoutException" + Inactivity, FailureAfterDrop(() => client.Generic(DBNull.Value, out dataOut)));
             Assert.Equal("System.TimeoutException  " + Inactivity, FailureAfterDrop(() => client.BuscarFechaServidor()));
             DropSession();
-            Assert.Equal(0, Login("ADMIN", out dataOut, out error));
+            Assert.Equal(1, Login("ADMIN", out dataOut, out error));
             Assert.NotEqual("", error);
         }
 
