@@ -45,8 +45,8 @@ namespace KFdRpcurBD
         private System.Object g_data_in;
         private System.Object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
         public KFdRpcur() {}
         /// <summary>
         /// This user-facing text is used in place of the exception message whenever a timeout or
@@ -58,7 +58,7 @@ namespace KFdRpcurBD
         {
             // A new channel is built from the stored values because the old one cannot be reused
             // after a communication failure.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             // InicializaServer replays the credentials cached by the last ProgramLogin call, so a
             // reconnect only logs in again if ProgramLogin has already run on this instance. A
             // return of 1 is treated as a failed login and surfaces the server's error text as a
@@ -71,8 +71,8 @@ namespace KFdRpcurBD
         }
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA =valueA;
-            g_valueB =valueB;
+            g_server =valueA;
+            g_port =valueB;
             // The previous channel is aborted before it is replaced, so a reconnect does not leak
             // it. Dispose only ever acts on the current channel.
             if (com != null)
