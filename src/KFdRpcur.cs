@@ -92,7 +92,7 @@ namespace KFdRpcurBD
             {
                 // A null result is turned into DBNull so COM callers receive an empty variant they
                 // can test for instead of a null reference.
-                object xAS_ApplyUpdate = (object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object xAS_ApplyUpdate = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (xAS_ApplyUpdate == null)
                     return System.DBNull.Value;
                 return xAS_ApplyUpdate;
@@ -107,7 +107,7 @@ namespace KFdRpcurBD
                 // exception escapes this catch unwrapped and is not converted by the handlers
                 // below.
                 InicializaServer();
-                object xAS_ApplyUpdateE = (object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object xAS_ApplyUpdateE = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (xAS_ApplyUpdateE == null)
                     return System.DBNull.Value;
                 return xAS_ApplyUpdateE;
@@ -145,7 +145,7 @@ namespace KFdRpcurBD
             object xParams = new object();
             try
             {
-                xParams = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                xParams = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 // Params is reset after every call, so the caller never sees the modified array
                 // returned by the service.
                 Params = "";
@@ -158,14 +158,14 @@ namespace KFdRpcurBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object xAS_ApplyUpdateC = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                object xAS_ApplyUpdateC = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 Params = "";
                 return xAS_ApplyUpdateC;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object xAS_ApplyUpdateT = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                object xAS_ApplyUpdateT = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 Params = "";
                 return xAS_ApplyUpdateT;
             }
@@ -190,7 +190,7 @@ namespace KFdRpcurBD
 
             try
             {
-                return (object)com.AS_DataRequest(ProviderName, p);
+                return com.AS_DataRequest(ProviderName, p);
             }
             catch (FaultException e)
             {
@@ -199,7 +199,7 @@ namespace KFdRpcurBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return (object)com.AS_DataRequest(ProviderName, p);
+                return com.AS_DataRequest(ProviderName, p);
             }
             catch (TimeoutException e)
             {
@@ -218,7 +218,7 @@ namespace KFdRpcurBD
         {
             try
             {
-                return (object)com.AS_GetProviderNames();
+                return com.AS_GetProviderNames();
             }
             catch (FaultException e)
             {
@@ -227,7 +227,7 @@ namespace KFdRpcurBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return (object)com.AS_GetProviderNames();
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException e)
             {
@@ -244,7 +244,7 @@ namespace KFdRpcurBD
         {
             try
             {
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -253,7 +253,7 @@ namespace KFdRpcurBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -269,7 +269,7 @@ namespace KFdRpcurBD
         {
             try
             {
-                return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -278,7 +278,7 @@ namespace KFdRpcurBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException e)
             {
