@@ -142,14 +142,14 @@ namespace KFdRpcurBD
                  p[0] = Params;
             }
 
-            object xParams = new object();
+            object xRecords;
             try
             {
-                xParams = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                xRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 // Params is reset after every call, so the caller never sees the modified array
                 // returned by the service.
                 Params = "";
-                return xParams;
+                return xRecords;
             }
             catch (FaultException e)
             {
@@ -158,16 +158,16 @@ namespace KFdRpcurBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object xAS_ApplyUpdateC = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                object xRecordsC = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 Params = "";
-                return xAS_ApplyUpdateC;
+                return xRecordsC;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object xAS_ApplyUpdateT = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                object xRecordsT = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 Params = "";
-                return xAS_ApplyUpdateT;
+                return xRecordsT;
             }
             catch (Exception e)
             {
