@@ -135,7 +135,7 @@ namespace KFdRpcurBD
             object[] p;
             // The WCF contract takes object[], so a scalar is wrapped in an array of length 1. For
             // example, the value 5 is sent as [5].
-            if ((Params is object[]) && (!(Params is System.DBNull)))
+            if (Params is object[])
                 p =  (object[])Params;
             else{
                  p = new object[1];
