@@ -484,8 +484,7 @@ namespace KFdRpcurBD
             try
             {
                 object[] xDataIN = (object[])pDataIN;
-                int i = com.GenerarRMT(xDataIN);
-                return i;
+                return com.GenerarRMT(xDataIN);
             }
             catch (FaultException e)
             {
